@@ -1,5 +1,4 @@
 using EA;
-using EAAddinFramework.Utils;
 
 namespace ACES_Commons
 {
