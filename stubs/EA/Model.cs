@@ -76,17 +76,17 @@ namespace EA
 
         public Collection TaggedValues
         {
-            get { return new Collection(() => taggedValues, (name, value) => new TaggedValue(taggedValues, name, value), item => taggedValues.Remove((TaggedValue)item)); }
+            get { return Collection.Of(taggedValues, (name, value) => new TaggedValue { owner = taggedValues, Name = name, Value = value }); }
         }
 
         public Collection Attributes
         {
-            get { return new Collection(() => attributes, (name, type) => new Attribute(attributes, name), item => attributes.Remove((Attribute)item)); }
+            get { return Collection.Of(attributes, (name, type) => new Attribute { owner = attributes, Name = name }); }
         }
 
         public Collection Methods
         {
-            get { return new Collection(() => methods, (name, type) => new Method(methods, name), item => methods.Remove((Method)item)); }
+            get { return Collection.Of(methods, (name, type) => new Method { owner = methods, Name = name }); }
         }
 
         /// <summary>
@@ -123,67 +123,36 @@ namespace EA
         }
     }
 
-    public class TaggedValue
+    /// <summary>
+    /// an item kept in its owner's list (a tagged value, attribute or method); it joins that list
+    /// on Update()
+    /// </summary>
+    public class Owned<T> where T : Owned<T>
     {
-        private readonly List<TaggedValue> owner;
-
-        internal TaggedValue(List<TaggedValue> owner, string name, string value)
-        {
-            this.owner = owner;
-            this.Name = name;
-            this.Value = value;
-        }
+        internal List<T> owner;
 
         public string Name { get; set; }
+
+        public bool Update()
+        {
+            Repository.Join(owner, (T)this);
+            return true;
+        }
+    }
+
+    public class TaggedValue : Owned<TaggedValue>
+    {
         public string Value { get; set; }
-
-        public bool Update()
-        {
-            Repository.Join(owner, this);
-            return true;
-        }
     }
 
-    public class Attribute
+    public class Attribute : Owned<Attribute>
     {
-        private readonly List<Attribute> owner;
-
-        internal Attribute(List<Attribute> owner, string name)
-        {
-            this.owner = owner;
-            this.Name = name;
-            this.AttributeGUID = Repository.NewGUID();
-        }
-
-        public string Name { get; set; }
-        public string AttributeGUID { get; internal set; }
-
-        public bool Update()
-        {
-            Repository.Join(owner, this);
-            return true;
-        }
+        public string AttributeGUID { get; internal set; } = Repository.NewGUID();
     }
 
-    public class Method
+    public class Method : Owned<Method>
     {
-        private readonly List<Method> owner;
-
-        internal Method(List<Method> owner, string name)
-        {
-            this.owner = owner;
-            this.Name = name;
-            this.MethodGUID = Repository.NewGUID();
-        }
-
-        public string Name { get; set; }
-        public string MethodGUID { get; internal set; }
-
-        public bool Update()
-        {
-            Repository.Join(owner, this);
-            return true;
-        }
+        public string MethodGUID { get; internal set; } = Repository.NewGUID();
     }
 
     public class Diagram
@@ -274,7 +243,7 @@ namespace EA
 
         public Collection TaggedValues
         {
-            get { return new Collection(() => taggedValues, (name, value) => new TaggedValue(taggedValues, name, value), item => taggedValues.Remove((TaggedValue)item)); }
+            get { return Collection.Of(taggedValues, (name, value) => new TaggedValue { owner = taggedValues, Name = name, Value = value }); }
         }
 
         public bool Update()

@@ -128,7 +128,7 @@ namespace EA
 
         private static List<TaggedValue> OwnTags(Dictionary<string, string> tags, List<TaggedValue> owner, params string[] skipped)
         {
-            return tags.Where(t => !skipped.Contains(t.Key)).Select(t => new TaggedValue(owner, t.Key, t.Value)).ToList();
+            return tags.Where(t => !skipped.Contains(t.Key)).Select(t => new TaggedValue { owner = owner, Name = t.Key, Value = t.Value }).ToList();
         }
 
         private XElement Feature(string kind, string name, string guid)
@@ -301,9 +301,9 @@ namespace EA
             element.taggedValues.AddRange(OwnTags(tags, element.taggedValues, ElementTags));
             XElement features = node.Element(UML + "Classifier.feature") ?? new XElement("none");
             element.attributes.Clear();
-            element.attributes.AddRange(features.Elements(UML + "Attribute").Select(a => new Attribute(element.attributes, (string)a.Attribute("name")) { AttributeGUID = strip ? Repository.NewGUID() : ReadTags(a)["ea_guid"] }));
+            element.attributes.AddRange(features.Elements(UML + "Attribute").Select(a => new Attribute { owner = element.attributes, Name = (string)a.Attribute("name"), AttributeGUID = strip ? Repository.NewGUID() : ReadTags(a)["ea_guid"] }));
             element.methods.Clear();
-            element.methods.AddRange(features.Elements(UML + "Operation").Select(m => new Method(element.methods, (string)m.Attribute("name")) { MethodGUID = strip ? Repository.NewGUID() : ReadTags(m)["ea_guid"] }));
+            element.methods.AddRange(features.Elements(UML + "Operation").Select(m => new Method { owner = element.methods, Name = (string)m.Attribute("name"), MethodGUID = strip ? Repository.NewGUID() : ReadTags(m)["ea_guid"] }));
             element.Update();
         }
 

@@ -25,6 +25,14 @@ namespace EA
             this.remove = remove;
         }
 
+        /// <summary>
+        /// a collection of items kept in their owner's list
+        /// </summary>
+        internal static Collection Of<T>(List<T> list, Func<string, string, T> add)
+        {
+            return new Collection(() => list, (name, type) => add(name, type), item => list.Remove((T)item));
+        }
+
         public short Count { get { return (short)items().Count; } }
         public dynamic GetAt(short index) { return items()[index]; }
         public dynamic AddNew(string Name, string Type) { return add(Name, Type); }
