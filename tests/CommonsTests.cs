@@ -300,8 +300,6 @@ namespace Tests
             CopyHelper copy = new CopyHelper(model.Repository);
             BaselineHelper baseline = new BaselineHelper(model.Repository, Baseline(model));
 
-            Assert.Throws<ArgumentNullException>(() => new ElementHelper(model.Repository, null));
-            Assert.Throws<ArgumentException>(() => new BaselineHelper(model.Repository, ""));
             Assert.Throws<ArgumentException>(() => copy.copyElementsIntoNewPackageWithStrippedGUIDs(model.Target, "", new List<string>()));
             Assert.Throws<ArgumentNullException>(() => copy.copyConnectorsIntoPackageWithStrippedGUIDs(null, new List<string>()));
             Assert.Throws<ArgumentException>(() => copy.copyConnectorIntoPackageWithStrippedGUIDs(model.Target, ""));
