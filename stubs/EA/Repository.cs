@@ -56,12 +56,9 @@ namespace EA
             this.properties = properties;
         }
 
-        /// <summary>
-        /// a property by its position or by its name
-        /// </summary>
         public EventProperty Get(object Index)
         {
-            return Index is string ? properties.FirstOrDefault(p => p.Name == (string)Index) : properties[Convert.ToInt32(Index)];
+            return properties[Convert.ToInt32(Index)];
         }
     }
 
