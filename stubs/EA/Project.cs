@@ -126,9 +126,13 @@ namespace EA
             return tags;
         }
 
-        private static List<TaggedValue> OwnTags(Dictionary<string, string> tags, List<TaggedValue> owner, params string[] skipped)
+        /// <summary>
+        /// replaces the owner's tagged values by the read tags, less the skipped ones
+        /// </summary>
+        private static void ReplaceTags(List<TaggedValue> owner, Dictionary<string, string> tags, params string[] skipped)
         {
-            return tags.Where(t => !skipped.Contains(t.Key)).Select(t => new TaggedValue { owner = owner, Name = t.Key, Value = t.Value }).ToList();
+            owner.Clear();
+            owner.AddRange(tags.Where(t => !skipped.Contains(t.Key)).Select(t => new TaggedValue { owner = owner, Name = t.Key, Value = t.Value }));
         }
 
         private XElement Feature(string kind, string name, string guid)
@@ -297,8 +301,7 @@ namespace EA
             element.Type = tags.ContainsKey("ea_stype") ? tags["ea_stype"] : "Class";
             element.Stereotype = tags.ContainsKey("stereotype") ? tags["stereotype"] : "";
             element.Notes = tags.ContainsKey("documentation") ? tags["documentation"] : "";
-            element.taggedValues.Clear();
-            element.taggedValues.AddRange(OwnTags(tags, element.taggedValues, ElementTags));
+            ReplaceTags(element.taggedValues, tags, ElementTags);
             XElement features = node.Element(UML + "Classifier.feature") ?? new XElement("none");
             element.attributes.Clear();
             element.attributes.AddRange(features.Elements(UML + "Attribute").Select(a => new Attribute { owner = element.attributes, Name = (string)a.Attribute("name"), AttributeGUID = strip ? Repository.NewGUID() : ReadTags(a)["ea_guid"] }));
@@ -348,8 +351,7 @@ namespace EA
             connector.ClientID = elements[0].ElementID;
             connector.SupplierID = elements[1].ElementID;
             connector.ownerPackageID = package.PackageID;
-            connector.taggedValues.Clear();
-            connector.taggedValues.AddRange(OwnTags(tags, connector.taggedValues, "ea_type"));
+            ReplaceTags(connector.taggedValues, tags, "ea_type");
             connector.Update();
         }
     }
