@@ -127,12 +127,13 @@ namespace EA
         }
 
         /// <summary>
-        /// replaces the owner's tagged values by the read tags, less the skipped ones
+        /// replaces the owner's tagged values by all the node's tags in their order, less the skipped ones
         /// </summary>
-        private static void ReplaceTags(List<TaggedValue> owner, Dictionary<string, string> tags, params string[] skipped)
+        private static void ReplaceTags(List<TaggedValue> owner, XElement node, params string[] skipped)
         {
             owner.Clear();
-            owner.AddRange(tags.Where(t => !skipped.Contains(t.Key)).Select(t => new TaggedValue { owner = owner, Name = t.Key, Value = t.Value }));
+            owner.AddRange(node.Elements(UML + "ModelElement.taggedValue").Elements(UML + "TaggedValue").Where(t => !skipped.Contains((string)t.Attribute("tag")))
+                .Select(t => new TaggedValue { owner = owner, Name = (string)t.Attribute("tag"), Value = (string)t.Attribute("value") }));
         }
 
         private XElement Feature(string kind, string name, string guid)
@@ -301,7 +302,7 @@ namespace EA
             element.Type = tags.ContainsKey("ea_stype") ? tags["ea_stype"] : "Class";
             element.Stereotype = tags.ContainsKey("stereotype") ? tags["stereotype"] : "";
             element.Notes = tags.ContainsKey("documentation") ? tags["documentation"] : "";
-            ReplaceTags(element.taggedValues, tags, ElementTags);
+            ReplaceTags(element.taggedValues, node, ElementTags);
             XElement features = node.Element(UML + "Classifier.feature") ?? new XElement("none");
             element.attributes.Clear();
             element.attributes.AddRange(features.Elements(UML + "Attribute").Select(a => new Attribute { owner = element.attributes, Name = (string)a.Attribute("name"), AttributeGUID = strip ? Repository.NewGUID() : ReadTags(a)["ea_guid"] }));
@@ -351,7 +352,7 @@ namespace EA
             connector.ClientID = elements[0].ElementID;
             connector.SupplierID = elements[1].ElementID;
             connector.ownerPackageID = package.PackageID;
-            ReplaceTags(connector.taggedValues, tags, "ea_type");
+            ReplaceTags(connector.taggedValues, node, "ea_type");
             connector.Update();
         }
     }
