@@ -69,16 +69,18 @@ namespace Tests
             Element decision = Model.AddElement(model.Concept, "Use XMI", "Decision");
             Element inDecisions = Model.AddElement(decisions, "Keep baselines", "Decision");
             Element decisionInElements = Model.AddElement(elements, "Zip them", "Decision");
+            Element orderInDecisions = Model.AddElement(decisions, "Order", "");
             ACES_Element_Relocator.Main relocator = new ACES_Element_Relocator.Main();
 
-            foreach (Element element in new[] { decision, inDecisions, decisionInElements })
+            foreach (Element element in new[] { decision, inDecisions, decisionInElements, orderInDecisions })
             {
                 PostNewElement(relocator, model, element);
             }
 
             Assert.Equal(decisions.PackageID, Parent(model, decision).PackageID);
             Assert.Equal(decisions.PackageID, Parent(model, inDecisions).PackageID);
-            Assert.Equal(elements.PackageID, Parent(model, decisionInElements).PackageID);
+            Assert.Equal(decisions.PackageID, Parent(model, decisionInElements).PackageID);
+            Assert.Equal(elements.PackageID, Parent(model, orderInDecisions).PackageID);
             Assert.Equal(2, model.Concept.Packages.Count);
             Assert.Equal(0, decisions.Packages.Count + elements.Packages.Count);
         }

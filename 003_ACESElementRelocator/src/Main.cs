@@ -40,6 +40,10 @@ namespace ACES_Element_Relocator
             EA.Package parentPackage = getParentPackage(element);
             EA.Package subPackage = null;
 
+            // An element made in the other folder moves to the sibling folder, not into a nested one.
+            if (parentPackage.Name == DECISIONS_FOLDER_NAME || parentPackage.Name == ELEMENTS_FOLDER_NAME)
+                parentPackage = Repository.GetPackageByID(parentPackage.ParentID);
+
             if (element.Stereotype == DECISIONS_ELEMENT_STEREOTYPE)
             {
                 subPackage = findSubPackage(parentPackage, DECISIONS_FOLDER_NAME);
@@ -90,10 +94,9 @@ namespace ACES_Element_Relocator
         {
             EA.Package parentPackage = getParentPackage(element);
 
-            // Because && binds tighter than ||, this reads (decision in Decisions) or (any element
-            // in Elements), so a decision already in an Elements folder stays put.
+            // A decision is in place in a Decisions folder, any other element in an Elements folder.
             if (element.Stereotype == DECISIONS_ELEMENT_STEREOTYPE && parentPackage.Name == DECISIONS_FOLDER_NAME
-                || parentPackage.Name == ELEMENTS_FOLDER_NAME)
+                || element.Stereotype != DECISIONS_ELEMENT_STEREOTYPE && parentPackage.Name == ELEMENTS_FOLDER_NAME)
                 return true;
 
             return false;
