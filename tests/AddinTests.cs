@@ -165,10 +165,12 @@ namespace Tests
             Package elements = Model.AddPackage(sub, "Elements");
 
             Diagram first = GenerateFromMenu(model, model.Concept);
+            int made = model.Concept.Elements.Count;
             Diagram second = GenerateFromMenu(model, model.Concept);
 
             Assert.NotEqual(first.DiagramGUID, second.DiagramGUID);
             Assert.Single(model.Concept.Diagrams.Cast<Diagram>(), d => d.Name == "Concept - Overview");
+            Assert.Equal(made, model.Concept.Elements.Count);
             Assert.Single(sub.Diagrams.Cast<Diagram>(), d => d.Name == "Sub - Overview");
             Assert.Equal(0, decisions.Diagrams.Count + elements.Diagrams.Count);
         }

@@ -58,7 +58,7 @@ namespace ACES_Navigation_Diagram_Generator
 
             if (isConceptPackage(package))
             {
-                EA.Diagram overviewDiagram = AddNewOverviewDiagram(package);
+                EA.Diagram overviewDiagram = AddNewOverviewDiagram(package, Repository);
 
                 AddOverviewDiagramDescription(package, overviewDiagram);
 
@@ -85,11 +85,11 @@ namespace ACES_Navigation_Diagram_Generator
             return package.Name != "Decisions" && package.Name != "Elements";
         }
 
-        private EA.Diagram AddNewOverviewDiagram(EA.Package package)
+        private EA.Diagram AddNewOverviewDiagram(EA.Package package, EA.Repository Repository)
         {
             // Matching is by name alone. Any diagram named "<package> - Overview" is removed, even
-            // one not made by this add-in.
-            deleteExistingOverviewDiagram(package); // so that a package has at maximum one overview diagram
+            // one not made by this add-in, with the notes and texts of the package that it shows.
+            deleteExistingOverviewDiagram(package, Repository); // so that a package has at maximum one overview diagram
 
             EA.Diagram overviewDiagram = package.Diagrams.AddNew(package.Name + Config.DiagramSuffix, "Logical");
             overviewDiagram.Notes = Config.Description;
@@ -98,7 +98,7 @@ namespace ACES_Navigation_Diagram_Generator
             return overviewDiagram;
         }
 
-        private void deleteExistingOverviewDiagram(EA.Package package)
+        private void deleteExistingOverviewDiagram(EA.Package package, EA.Repository Repository)
         {
             EA.Collection diagramList = package.Diagrams;
             for (short i = 0; i < diagramList.Count; i++)
@@ -106,9 +106,16 @@ namespace ACES_Navigation_Diagram_Generator
                 EA.Diagram diagram = diagramList.GetAt(i);
                 if (diagram.Name == package.Name + Config.DiagramSuffix)
                 {
+                    foreach (EA.DiagramObject diagramObject in diagram.DiagramObjects)
+                    {
+                        EA.Element element = Repository.GetElementByID(diagramObject.ElementID);
+                        if (element.PackageID == package.PackageID && (element.Type == "Note" || element.Type == "Text"))
+                            new ElementHelper(Repository, element).delete();
+                    }
                     package.Diagrams.Delete(i);
                     package.Diagrams.Refresh();
                     package.Update();
+                    i--; // the next diagram has moved into this place
                 }
             }
         }
