@@ -43,9 +43,8 @@ namespace ACES_Description_Templates
                 string filename = filenamewithext.Substring(0, filenamewithext.LastIndexOf("."));
                 string filecont = File.ReadAllText(file);
 
-                // Add throws on a duplicate key, which would leave TemplatesRead false and retry
-                // the load on the next element.
-                this.Templates.Add(filename, filecont);
+                // A load retried after a file failed to read sets the templates read before again.
+                this.Templates[filename] = filecont;
             }
 
             this.TemplatesRead = true;
