@@ -256,6 +256,8 @@ namespace ACES_Commons
                 throw new ArgumentNullException("elementGUIDs");
             }
             List<string> xmlList = new List<string>();
+            // the number of elements of the list that are in xmlList already
+            int listed = 0;
             foreach (string connGUID in connectorGUIDs)
             {
                 string connectorXml = getNodeXmlByGUIDFromBaseline(connGUID);
@@ -264,9 +266,9 @@ namespace ACES_Commons
                 elementGUIDs.AddRange(xmlHelper.getElementGUIDsFromConnectorXml(connectorXml).Where(ceg => !elementGUIDs.Contains(ceg)));
 
                 xmlList.Add(connectorXml);
-                // the whole, growing element list is walked again for each connector, so an
-                // element can be added to xmlList more than once
-                foreach (string guid in elementGUIDs)
+                // only the elements not listed for an earlier connector are added, so each
+                // element is in xmlList once
+                foreach (string guid in elementGUIDs.Skip(listed))
                 {
                     string rootElementXmlString = getNodeXmlByGUIDFromBaseline(guid);
                     if (rootElementXmlString == null)
@@ -275,6 +277,7 @@ namespace ACES_Commons
                     }
                     xmlList.Add(rootElementXmlString);
                 }
+                listed = elementGUIDs.Count;
             }
 
             return xmlHelper.copyConnectorsWithConnectedElementsAsXMLIntoPackageWithStrippedGUIDs(package, xmlList);
