@@ -90,6 +90,10 @@ namespace ACES_Commons
             // the elements first get fresh ids by a round trip through a temporary sibling
             // package, which is deleted again below
             EA.Package copyPackage = this.copyElementsIntoNewPackageWithStrippedGUIDs(parentPackage, "temp_elementcopy", elementGUIDs);
+            if (copyPackage == null)
+            {
+                throw new Exception("The elements could not be copied, the import of the temporary package failed!");
+            }
 
             //export the target package so that we get a xmi fragment with the contained model items
             project.ExportPackageXMI(project.GUIDtoXML(package.PackageGUID), EA.EnumXMIType.xmiEADefault, 1, -1, 0, 0, Path.GetTempPath() + "temp_targetpackage.xml");

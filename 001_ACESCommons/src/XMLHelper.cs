@@ -350,7 +350,7 @@ namespace ACES_Commons
 
                 // special case connectors
                 string ownedelementname = ownedelement.Name;
-                if (ownedelementname.Equals("UML:Message") || ownedelementname.Equals("UML:Association") || ownedelementname.Equals("UML:Dependency") || ownedelementname.Equals("UML:Generalization") || ownedelementname.Equals("EANoteLink"))
+                if (ownedelementname.Equals("UML:Message") || ownedelementname.Equals("UML:Association") || ownedelementname.Equals("UML:Dependency") || ownedelementname.Equals("UML:Generalization") || ownedelementname.Equals("EANoteLink") || ownedelementname.Equals("UML:Transition"))
                 {
                     // The connector's new GUID is read here; for several connectors only the last
                     // one is kept.
@@ -470,7 +470,7 @@ namespace ACES_Commons
 
                 // special case connectors
                 string ownedelementname = ownedelement.Name;
-                if (ownedelementname.Equals("UML:Message") || ownedelementname.Equals("UML:Association") || ownedelementname.Equals("UML:Dependency") || ownedelementname.Equals("UML:Generalization") || ownedelementname.Equals("EANoteLink"))
+                if (ownedelementname.Equals("UML:Message") || ownedelementname.Equals("UML:Association") || ownedelementname.Equals("UML:Dependency") || ownedelementname.Equals("UML:Generalization") || ownedelementname.Equals("EANoteLink") || ownedelementname.Equals("UML:Transition"))
                 {
                     returnvalue.Add(getGUIDFromConnectorOrElementXML(ownedelement.OuterXml));
                 }
