@@ -189,7 +189,7 @@ namespace ACES_Commons
             }
             List<string> xmlList = new List<string>();
             // the fragments of all connectors and their ends go into one flat list and are handed
-            // over in a single import call
+            // over in a single import call; an end shared by two connectors is listed once
             foreach (string connGUID in connectorGUIDs)
             {
                 string connectorXml = getNodeXmlByGUIDFromBaseline(connGUID);
@@ -199,7 +199,7 @@ namespace ACES_Commons
                 foreach (string guid in connElementGUIDs)
                 {
                     string rootElementXmlString = getNodeXmlByGUIDFromBaseline(guid);
-                    if (rootElementXmlString == null)
+                    if (rootElementXmlString == null || xmlList.Contains(rootElementXmlString))
                     {
                         continue;
                     }

@@ -199,14 +199,17 @@ namespace ACES_Commons
             foreach (string connGUID in connectorGUIDs)
             {
                 // as with the baseline version, one flat list of fragments goes into a single
-                // import call
+                // import call, with an end shared by two connectors listed once
                 string connectorXml = this.xmlHelper.getConnectorXmlString(repository.GetConnectorByGuid(connGUID));
                 List<string> connElementGUIDs = this.xmlHelper.getElementGUIDsFromConnectorXml(connectorXml);
                 xmlList.Add(connectorXml);
                 foreach (string guid in connElementGUIDs)
                 {
                     string rootElementXmlString = xmlHelper.getElementXmlString(repository.GetElementByGuid(guid));
-                    xmlList.Add(rootElementXmlString);
+                    if (!xmlList.Contains(rootElementXmlString))
+                    {
+                        xmlList.Add(rootElementXmlString);
+                    }
                 }
             }
             return xmlHelper.copyConnectorsWithConnectedElementsAsXMLIntoPackageWithStrippedGUIDs(package, xmlList);
