@@ -110,7 +110,9 @@ namespace ACES_Navigation_Diagram_Generator
                     {
                         EA.Element element = Repository.GetElementByID(diagramObject.ElementID);
                         if (element.PackageID == package.PackageID && (element.Type == "Note" || element.Type == "Text"))
+                        {
                             new ElementHelper(Repository, element).delete();
+                        }
                     }
                     package.Diagrams.Delete(i);
                     package.Diagrams.Refresh();
