@@ -39,8 +39,7 @@ namespace ACES_MDG
         /// <remarks></remarks>
         public object EA_OnInitializeTechnologies(Repository Repository)
         {
-            string xmlr;
-            xmlr = "";
+            string xmlr = "";
 
             try
             {
@@ -60,14 +59,13 @@ namespace ACES_MDG
         /// <summary>
         /// Returns the requested project template to EA when EA creates a new ACES Technologies project.
         /// </summary>
-        /// <param name="Respository"></param>
+        /// <param name="Repository"></param>
         /// <param name="sLocation"></param>
         /// <returns></returns>
         ///<remarks></remarks>
-        public string EA_OnRetrieveModelTemplate(Repository Respository, string sLocation)
+        public string EA_OnRetrieveModelTemplate(Repository Repository, string sLocation)
         {
-            string xmlr;
-            xmlr = "";
+            string xmlr = "";
             // Any location other than these two file names falls through and returns an empty
             // string; a known name whose file is missing throws to the caller, since no exception
             // is caught here.
