@@ -37,23 +37,17 @@ namespace ACES_Commons
                 throw new System.ArgumentException("xml");
             }
 
-            var project = (Project)repository.GetProjectInterface();
-
-            string returnvalue = null;
+            var project = repository.GetProjectInterface();
 
             // get the xmi.id from the exported link or element
             XmlDocument doc = new XmlDocument { XmlResolver = null };
             doc.LoadXml(xml);
 
             XmlNode main = doc.DocumentElement;
-            XmlNamespaceManager nsmgr = new XmlNamespaceManager(doc.NameTable);
-            nsmgr.AddNamespace("UML", UML_NAMESPACE);
 
             // The exported XMI id is read from the root node's xmi.id attribute; a missing
             // attribute throws.
-            returnvalue = main.Attributes["xmi.id"].Value;
-
-            return project.XMLtoGUID(returnvalue);
+            return project.XMLtoGUID(main.Attributes["xmi.id"].Value);
         }
 
         internal string getXmiStringForNewPackageWithOwnedElements(string packageName, List<string> ownedElementXmlList)
@@ -97,20 +91,17 @@ namespace ACES_Commons
             if (element == null) {
                 throw new System.ArgumentNullException("element");
             }
-            var project = (Project)repository.GetProjectInterface();
+            var project = repository.GetProjectInterface();
 
-            var returnvalue = project.GetElement(project.GUIDtoXML(element.ElementGUID));
+            var elementXml = project.GetElement(project.GUIDtoXML(element.ElementGUID));
 
             XmlDocument doc = new XmlDocument { XmlResolver = null };
-            doc.LoadXml(returnvalue);
+            doc.LoadXml(elementXml);
 
             XmlNode main = doc.DocumentElement;
             // Keeps only the first child under the Element wrapper returned by GetElement, which
             // is the UML fragment that is later fed back into an import.
-            returnvalue = (main.SelectSingleNode("//Element/child::node()")).OuterXml;
-
-
-            return returnvalue;
+            return main.SelectSingleNode("//Element/child::node()").OuterXml;
         }
 
         /// <summary>
@@ -123,7 +114,7 @@ namespace ACES_Commons
             {
                 throw new ArgumentNullException("package");
             }
-            var project = (Project)repository.GetProjectInterface();
+            var project = repository.GetProjectInterface();
 
             // export target package as xmi to get handle on existing owned elements
             project.ExportPackageXMI(project.GUIDtoXML(package.PackageGUID), EnumXMIType.xmiEADefault, 1, -1,0,0,Path.GetTempPath()+"temp_targetpackage.xml");
@@ -153,24 +144,24 @@ namespace ACES_Commons
                 XmlDocument childDoc = new XmlDocument { XmlResolver = null };
                 childDoc.LoadXml(elementxml);
                 // set namespaces in element xml nodes
-                XmlNamespaceManager n = new XmlNamespaceManager(childDoc.NameTable);
-                n.AddNamespace("UML", UML_NAMESPACE);
+                XmlNamespaceManager childNsmgr = new XmlNamespaceManager(childDoc.NameTable);
+                childNsmgr.AddNamespace("UML", UML_NAMESPACE);
                 XmlNode childMain = childDoc.DocumentElement;
                 // set localnode packageExportName
-                XmlElement packageTaggedValue = (XmlElement)childMain.SelectSingleNode("//UML:ModelElement.taggedValue/UML:TaggedValue[@tag='package']", n);
+                XmlElement packageTaggedValue = (XmlElement)childMain.SelectSingleNode("//UML:ModelElement.taggedValue/UML:TaggedValue[@tag='package']", childNsmgr);
                 if (packageTaggedValue != null)
                 {
                     packageTaggedValue.SetAttribute("value", packageExportName);
                 }
-                XmlElement packagenameTaggedValue = (XmlElement)childMain.SelectSingleNode("//UML:ModelElement.taggedValue/UML:TaggedValue[@tag='package_name']", n);
+                XmlElement packagenameTaggedValue = (XmlElement)childMain.SelectSingleNode("//UML:ModelElement.taggedValue/UML:TaggedValue[@tag='package_name']", childNsmgr);
                 if (packagenameTaggedValue != null)
                 {
                     packagenameTaggedValue.SetAttribute("value", package.Name);
                 }
 
                 // copy element xml into targetPackage ownedElement node
-                XmlNode chIndoc = packageOwnedElement.OwnerDocument.ImportNode(childMain, true);
-                packageOwnedElement.AppendChild(chIndoc);
+                XmlNode importedNode = packageOwnedElement.OwnerDocument.ImportNode(childMain, true);
+                packageOwnedElement.AppendChild(importedNode);
             }
 
             string targetPackageXmiString = doc.OuterXml;
@@ -186,17 +177,15 @@ namespace ACES_Commons
             {
                 throw new System.ArgumentNullException("connector");
             }
-            var project = (Project)repository.GetProjectInterface();
+            var project = repository.GetProjectInterface();
 
-            var returnvalue = project.GetLink(project.GUIDtoXML(connector.ConnectorGUID));
+            var linkXml = project.GetLink(project.GUIDtoXML(connector.ConnectorGUID));
 
             XmlDocument doc = new XmlDocument { XmlResolver = null };
-            doc.LoadXml(returnvalue);
+            doc.LoadXml(linkXml);
 
             XmlNode main = doc.DocumentElement;
-            returnvalue = (main.SelectSingleNode("//Link/child::node()")).OuterXml;
-
-            return returnvalue;
+            return main.SelectSingleNode("//Link/child::node()").OuterXml;
         }
 
         /// <summary>
@@ -210,7 +199,7 @@ namespace ACES_Commons
                 throw new System.ArgumentException("connectorXml");
             }
             List<string> returnvalue = new List<string>();
-            var project = (Project)repository.GetProjectInterface();
+            var project = repository.GetProjectInterface();
 
             XmlDocument doc = new XmlDocument { XmlResolver = null };
             doc.LoadXml(connectorXml);
@@ -282,7 +271,7 @@ namespace ACES_Commons
                 throw new ArgumentNullException("xmlList");
             }
             string newGUID = null;
-            var project = (Project)repository.GetProjectInterface();
+            var project = repository.GetProjectInterface();
 
             // create temporary xmi string for new package
             string xmiString = getXmiStringForNewPackageWithOwnedElements("temp_package", xmlList);
@@ -376,15 +365,14 @@ namespace ACES_Commons
                 }
 
                 // copy element xml into targetPackage ownedElement node
-                XmlNode chIndoc = packageOwnedElement.OwnerDocument.ImportNode(ownedelement, true);
-                packageOwnedElement.AppendChild(chIndoc);
+                XmlNode importedNode = packageOwnedElement.OwnerDocument.ImportNode(ownedelement, true);
+                packageOwnedElement.AppendChild(importedNode);
             }
 
             string targetPackageXmiString = docTargetPackage.OuterXml;
 
             // remove temp package
-            PackageHelper ph = new PackageHelper(repository, tempEAPackage);
-            ph.delete();
+            new PackageHelper(repository, tempEAPackage).delete();
 
             //import xmi
             project.ImportPackageXMI(project.GUIDtoXML(package.PackageGUID), targetPackageXmiString, 1, 0);
@@ -408,7 +396,7 @@ namespace ACES_Commons
                 throw new ArgumentNullException("xmlList");
             }
             List<string> returnvalue = new List<string>();
-            var project = (Project)repository.GetProjectInterface();
+            var project = repository.GetProjectInterface();
 
             // create temporary xmi string for new package
             string xmiString = getXmiStringForNewPackageWithOwnedElements("temp_package", xmlList);
@@ -498,15 +486,14 @@ namespace ACES_Commons
                 }
 
                 // copy element xml into targetPackage ownedElement node
-                XmlNode chIndoc = packageOwnedElement.OwnerDocument.ImportNode(ownedelement, true);
-                packageOwnedElement.AppendChild(chIndoc);
+                XmlNode importedNode = packageOwnedElement.OwnerDocument.ImportNode(ownedelement, true);
+                packageOwnedElement.AppendChild(importedNode);
             }
 
             string targetPackageXmiString = docTargetPackage.OuterXml;
 
             // remove temp package
-            PackageHelper ph = new PackageHelper(repository, tempEAPackage);
-            ph.delete();
+            new PackageHelper(repository, tempEAPackage).delete();
 
             //import xmi
             project.ImportPackageXMI(project.GUIDtoXML(package.PackageGUID), targetPackageXmiString, 1, 0);
@@ -529,7 +516,7 @@ namespace ACES_Commons
             if (xmlList == null) {
                 throw new ArgumentNullException("xmlList");
             }
-            var project = (Project)repository.GetProjectInterface();
+            var project = repository.GetProjectInterface();
 
             // create temporary xmi string for new package
             string xmiString = getXmiStringForNewPackageWithOwnedElements("temp_package", xmlList);
@@ -612,15 +599,14 @@ namespace ACES_Commons
                 }
 
                 // copy element xml into targetPackage ownedElement node
-                XmlNode chIndoc = packageOwnedElement.OwnerDocument.ImportNode(ownedelement, true);
-                packageOwnedElement.AppendChild(chIndoc);
+                XmlNode importedNode = packageOwnedElement.OwnerDocument.ImportNode(ownedelement, true);
+                packageOwnedElement.AppendChild(importedNode);
             }
 
             string targetPackageXmiString = docTargetPackage.OuterXml;
 
             // remove temp package
-            PackageHelper ph = new PackageHelper(repository, tempEAPackage);
-            ph.delete();
+            new PackageHelper(repository, tempEAPackage).delete();
 
             //import xmi
             project.ImportPackageXMI(project.GUIDtoXML(package.PackageGUID), targetPackageXmiString, 1, 0);
