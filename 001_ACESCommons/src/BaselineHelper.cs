@@ -327,7 +327,6 @@ namespace ACES_Commons
             // the arguments select little-endian UTF-16 with a byte order mark, and invalid bytes
             // throw instead of being replaced
             UnicodeEncoding encoding = new UnicodeEncoding(false, true, true);
-            encoding.GetDecoder();
             char[] decChars = encoding.GetChars(bytes);
             baselineXml = new string(decChars);
             // fixed temp file names, so two decodes running at once would overwrite each other's
