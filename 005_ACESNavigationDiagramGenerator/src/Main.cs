@@ -130,7 +130,7 @@ namespace ACES_Navigation_Diagram_Generator
             package.Elements.Refresh();
             package.Update();
 
-            EA.DiagramObject overviewDiagramDescription = (EA.DiagramObject)overviewDiagram.DiagramObjects.AddNew("l=" + Config.LeftMargin + ";r=" + (Config.LeftMargin + Config.NoteWidth) 
+            EA.DiagramObject overviewDiagramDescription = overviewDiagram.DiagramObjects.AddNew("l=" + Config.LeftMargin + ";r=" + (Config.LeftMargin + Config.NoteWidth) 
                 + ";t=" + Config.TopMargin + ";b=" + calculateNoteBottom(Config.TopMargin, Config.Description) + ";", "Text");
             // The element must be saved with Update before its ElementID is read. That ID is what
             // binds the diagram object to the note.
@@ -150,7 +150,7 @@ namespace ACES_Navigation_Diagram_Generator
             // The package notes sit in a second column. It starts at 20 + 200 + 20 = 240, one
             // margin to the right of the description note.
             int packageDescriptionNoteLeft = Config.LeftMargin + Config.NoteWidth + Config.LeftMargin;
-            EA.DiagramObject packageDescription = (EA.DiagramObject)overviewDiagram.DiagramObjects.AddNew("l=" + packageDescriptionNoteLeft + ";r=" + (packageDescriptionNoteLeft + Config.NoteWidth)
+            EA.DiagramObject packageDescription = overviewDiagram.DiagramObjects.AddNew("l=" + packageDescriptionNoteLeft + ";r=" + (packageDescriptionNoteLeft + Config.NoteWidth)
                 + ";t=" + Config.TopMargin + ";b=" + calculateNoteBottom(Config.TopMargin, packageDescriptionNote.Notes) + ";", "Text");
             packageDescription.ElementID = packageDescriptionNote.ElementID;
             packageDescription.Update();
@@ -168,11 +168,11 @@ namespace ACES_Navigation_Diagram_Generator
                 {
                     // Link box spans x 20..170. The description note then runs 170 + 80 = 250 to
                     // 450.
-                    int hyperLinkLeft = Config.LeftMargin + Config.LinkWidth;
-                    // Used as the bottom edge, so each link box is 20 units tall below yPosition.
-                    int hyperLinkTop = yPosition - 20;
+                    int hyperLinkRight = Config.LeftMargin + Config.LinkWidth;
+                    // Each link box is 20 units tall below yPosition.
+                    int hyperLinkBottom = yPosition - 20;
 
-                    int noteLeft = hyperLinkLeft + Config.DistanceNoteToLink;
+                    int noteLeft = hyperLinkRight + Config.DistanceNoteToLink;
                     int noteRight = noteLeft + Config.NoteWidth;
 
                     EA.Element diagramHyperlinkNote = package.Elements.AddNew(diagram.Name, "Text");
@@ -181,8 +181,8 @@ namespace ACES_Navigation_Diagram_Generator
                     package.Elements.Refresh();
                     package.Update();
 
-                    EA.DiagramObject diagramHyperlinkDiagramObject = (EA.DiagramObject)overviewDiagram.DiagramObjects.AddNew("l=" + Config.LeftMargin + ";r=" + hyperLinkLeft
-                        + ";t=" + yPosition + ";b=" + hyperLinkTop + ";", "Text");
+                    EA.DiagramObject diagramHyperlinkDiagramObject = overviewDiagram.DiagramObjects.AddNew("l=" + Config.LeftMargin + ";r=" + hyperLinkRight
+                        + ";t=" + yPosition + ";b=" + hyperLinkBottom + ";", "Text");
                     diagramHyperlinkDiagramObject.ElementID = diagramHyperlinkNote.ElementID;
                     diagramHyperlinkDiagramObject.Update();
                     overviewDiagram.DiagramObjects.Refresh();
@@ -198,7 +198,7 @@ namespace ACES_Navigation_Diagram_Generator
                     package.Elements.Refresh();
                     package.Update();
 
-                    EA.DiagramObject diagramDescriptionDiagramObject = (EA.DiagramObject)overviewDiagram.DiagramObjects.AddNew("l=" + noteLeft
+                    EA.DiagramObject diagramDescriptionDiagramObject = overviewDiagram.DiagramObjects.AddNew("l=" + noteLeft
                         + ";r=" + noteRight + ";t=" + yPosition + ";b=" + calculateNoteBottom(yPosition, diagramDescription.Notes) + ";", "Note");
                     diagramDescriptionDiagramObject.ElementID = diagramDescription.ElementID;
                     diagramDescriptionDiagramObject.Update();
@@ -207,7 +207,7 @@ namespace ACES_Navigation_Diagram_Generator
 
                     // The NoteLink runs from the link text (client) to its description note
                     // (supplier). This puts a visible line between the two.
-                    EA.Connector diagramDescriptionLink = (EA.Connector)diagramHyperlinkNote.Connectors.AddNew("", "NoteLink");
+                    EA.Connector diagramDescriptionLink = diagramHyperlinkNote.Connectors.AddNew("", "NoteLink");
                     diagramDescriptionLink.SupplierID = diagramDescription.ElementID;
                     diagramDescriptionLink.Update();
                     diagramHyperlinkNote.Connectors.Refresh();
@@ -231,8 +231,7 @@ namespace ACES_Navigation_Diagram_Generator
                                     // calculate the height/bottom value, the text length needs to be hardcoded in with a max length of 33.
             int lines = Convert.ToInt32(Math.Ceiling(noteText.Length / (double)lengthPerLine));
             int linesPadding = 12;
-            int bottom = top - (lines + 1) * linesPadding;
-            return bottom;
+            return top - (lines + 1) * linesPadding;
         }
 
         /// <summary>
