@@ -68,9 +68,7 @@ namespace ACES_Description_Templates
 
             if (this.Templates.ContainsKey(stereotype))
             {
-                string content = this.Templates[stereotype];
-
-                element.Notes = content;
+                element.Notes = this.Templates[stereotype];
                 element.Update();
             }
 
