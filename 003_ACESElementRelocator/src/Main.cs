@@ -23,7 +23,7 @@ namespace ACES_Element_Relocator
             // Property 0 carries the new element's ID, used to load the element.
             EA.Element newElement = Repository.GetElementByID(Convert.ToInt32(info.Get(0).Value));
 
-            if (!InCorrectLocation(newElement))
+            if (!IsInCorrectLocation(newElement))
             {
                 EA.Package targetSubPackage = GetSubPackage(newElement);
 
@@ -90,7 +90,7 @@ namespace ACES_Element_Relocator
             return subPackage;
         }
 
-        private bool InCorrectLocation(EA.Element element)
+        private bool IsInCorrectLocation(EA.Element element)
         {
             EA.Package parentPackage = getParentPackage(element);
 
